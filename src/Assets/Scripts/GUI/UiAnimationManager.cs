@@ -1,0 +1,34 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UiAnimationManager : MonoBehaviour
+{
+    public static bool ToggleFullscreen_Switch_is_on = false;
+    public static bool ToggleAutostart_is_on = false;
+    public void ToggleFullscren_SwitchOn(Animator animator)
+    {
+        ToggleSwitchOn(animator, !ToggleFullscreen_Switch_is_on);
+        ToggleFullscreen_Switch_is_on = !ToggleFullscreen_Switch_is_on;
+    }
+    public void ToggleAutostart_SwitchOn(Animator animator)
+    {
+        ToggleSwitchOn(animator, !ToggleAutostart_is_on);
+        ToggleAutostart_is_on = !ToggleAutostart_is_on;
+    }
+    public static void ToggleSwitchOn(Animator animator, bool set_on)
+    {
+        animator.SetBool("on", set_on);
+    }
+    public void PlayCreditsScreenScroll(Animator animator)
+    {
+        animator.speed = 1;
+        animator.Play("Scroll");
+        StartCoroutine(StopCreditsScreenScroll(animator));
+    }
+    IEnumerator StopCreditsScreenScroll(Animator animator)
+    {
+        yield return new WaitUntil(() => { return Input.anyKeyDown; });
+        animator.speed = 100;
+    }
+}

@@ -1,0 +1,8 @@
+public class RequestExceptionData
+{
+    public string errortitle;
+    public string errormessage;
+    public string file;
+    public string line;
+    public string function;
+}
