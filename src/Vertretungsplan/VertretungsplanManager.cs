@@ -101,7 +101,7 @@ public class VertretungsplanManager : MonoBehaviour
             {
                 LoadingHandler.ShowScreen(false);
 
-                ExceptionHandler.ShowErrorScreen(new ExceptionData(infotitle: LanguageManager.SetText("Verbindung fehlgeschlagen", "Connecting failed"), infomessage: LanguageManager.SetText("Überprüfe deine Internetverbindung und versuche es nochmal", "Check your internet connection and try again"), e: e));
+                ExceptionHandler.ShowErrorScreen(new ExceptionData(title: LanguageManager.SetText("Verbindung fehlgeschlagen", "Connecting failed"), message: LanguageManager.SetText("Überprüfe deine Internetverbindung und versuche es nochmal", "Check your internet connection and try again"), e: e));
                 return;
             }
         }

@@ -10,7 +10,7 @@ public class CreditsManager : MonoBehaviour
 
 	private void Start ()
 	{
-		txt_credits.text = File.ReadAllText(Application.dataPath + "\\Datenschutzerklärung.txt").Replace("<sm>", "<smallcaps>").Replace("</sm>", "</smallcaps>").Replace("<uc>", "<uppercase>").Replace("</uc>", "</uppercase>").Replace("<title>", "<b><smallcaps><size=50>").Replace("</title>", "</b></smallcaps></size>").Replace("<sub:>", "<b><cspace=-2><size=28>").Replace("</sub:>", "</b></cspace></size>");
+		txt_credits.text = File.ReadAllText(Application.dataPath + "/Datenschutzerklärung.txt").Replace("<sm>", "<smallcaps>").Replace("</sm>", "</smallcaps>").Replace("<uc>", "<uppercase>").Replace("</uc>", "</uppercase>").Replace("<title>", "<b><smallcaps><size=50>").Replace("</title>", "</b></smallcaps></size>").Replace("<sub:>", "<b><cspace=-2><size=28>").Replace("</sub:>", "</b></cspace></size>");
 	}
 
 	public void OpenCreditsUnity ()

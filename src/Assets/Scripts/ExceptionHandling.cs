@@ -102,9 +102,9 @@ public class ExceptionHandledData
 	public bool exceptionOccured = false;
 	public object[] args = new object[0];
 
-	public ExceptionHandledData (bool exception = false, params object[] args)
+	public ExceptionHandledData (bool exceptionOccurred = false, params object[] args)
 	{
-		exceptionOccured = exception;
+		exceptionOccured = exceptionOccurred;
 		this.args = args;
 	}
 }

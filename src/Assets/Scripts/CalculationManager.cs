@@ -1,0 +1,6 @@
+public class CalculationManager
+{
+	public enum CalculationTypes { None }
+
+	public static CalculationTypes currentCalculationType;
+}
