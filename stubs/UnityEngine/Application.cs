@@ -66,8 +66,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; private set; } = 960;
-		public static int height { get; private set; } = 540;
+		public static int width { get; private set; } = 1920;
+		public static int height { get; private set; } = 1080;
 		public static bool fullScreen { get; private set; }
 
 		public static void SetResolution (int width, int height, bool fullscreen)
@@ -125,7 +125,7 @@ namespace UnityEngine
 			context.operations = 0;
 			quitRequested = false;
 			Application.Reset();
-			Screen.SetResolution(960, 540, false);
+			Screen.SetResolution(1920, 1080, false);
 		}
 
 		public static void Frame ()
