@@ -308,7 +308,7 @@ public class MainManager : MonoBehaviour
 
 						File.Delete(sourcePath);
 
-						File.Move(Path.Combine(copyPath, "SchoolApp-Data"), destinationPath);
+						Directory.Move(Path.Combine(copyPath, "SchoolApp-Data"), destinationPath);
 						Directory.Delete(copyPath);
 
 						txt_updateState.text = LanguageManager.SetText("Kopiere Daten", "Copying files");
