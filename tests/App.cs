@@ -66,6 +66,29 @@ public class App
 
 	public static string Record (string file) => File.Exists(Path.Combine(Records, file)) ? File.ReadAllText(Path.Combine(Records, file)) : string.Empty;
 
+	/// <summary>Serves the content at that path of the served folder (null: none) until disposed.</summary>
+	public static IDisposable Serve (string path, byte[] content)
+	{
+		string file = Path.Combine(Www, path);
+		byte[] before = File.Exists(file) ? File.ReadAllBytes(file) : null;
+		Write(file, content);
+		return new Served(() => Write(file, before));
+	}
+
+	static void Write (string file, byte[] content)
+	{
+		Directory.CreateDirectory(Path.GetDirectoryName(file));
+		if (content == null) File.Delete(file);
+		else File.WriteAllBytes(file, content);
+	}
+
+	class Served : IDisposable
+	{
+		readonly Action restore;
+		public Served (Action restore) => this.restore = restore;
+		public void Dispose () => restore();
+	}
+
 	public static void CopyFolder (string from, string to)
 	{
 		foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))

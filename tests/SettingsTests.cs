@@ -51,4 +51,39 @@ public class SettingsTests
 		Assert.Equal("image_btcalculator_enabled", app.Object("bt_calculator").GetComponent<UnityEngine.UI.Image>().sprite.name);
 		Assert.Equal(("Einstellungen", "Hallo!"), (app.Text("txt_settingsTitle"), app.Text("texts[0]")));
 	}
+
+	[Fact]
+	public void SchoolNeedsTheRightPassword ()
+	{
+		App app = Open().Run("SettingsManager.OpenSubScreen 3", "SettingsManager.SetPermissionsState 1", "type IF_Password falsch", "SettingsManager.SavePermissionsState");
+		Assert.Equal("Falsches Passwort", app.Text("txt_Error"));
+		Assert.Equal(new Color(1, 0, 0), app.Object("Image_btSavePerms").GetComponent<UnityEngine.UI.Image>().color);
+		Assert.Equal(PermissionState.basic, Settings.Get().userdata.permissionState);
+
+		app.Run("type IF_Password vertretung", "SettingsManager.SavePermissionsState", "MainManager.LoadSettings");
+
+		Assert.Equal(PermissionState.school, Settings.Get().userdata.permissionState);
+		Assert.Equal(1, app.User().permission);
+		Assert.True(app.Object("txt_Success").GetComponent<TMPro.TMP_Text>().enabled);
+		Assert.True(app.Object("bt_vertretungsplan").GetComponent<UnityEngine.UI.Button>().enabled);
+	}
+
+	[Fact]
+	public void EnterSavesKlasseALowerLevelNeedsNoPasswordAndAdvancedInformationIsShown ()
+	{
+		App app = new App(s => s.userdata.permissionState = PermissionState.school).Register().Start()
+			.Run("settingsScreen.SetActive true", "SettingsManager.SetUpSettingsScreen", "SettingsManager.OpenSubScreen 3", "SettingsManager.SetPermissionsState 2", "type IF_Password klasse10b", "key Return");
+		Assert.Equal(PermissionState.klasse, Settings.Get().userdata.permissionState);
+		Assert.Equal(2, app.User().permission);
+
+		app.Run("SettingsManager.SetPermissionsState 0");
+		Assert.False(app.Shown("IF_Password"));
+		app.Run("SettingsManager.SavePermissionsState");
+		Assert.Equal(PermissionState.basic, Settings.Get().userdata.permissionState);
+
+		string Field (string name) => app.Object(name).GetComponent<TMPro.TMP_InputField>().text;
+		Assert.Equal((app.id, "v1.0.0"), (Field("txt_Id"), Field("txt_Version")));
+		Assert.Contains(System.Environment.OSVersion.VersionString, Field("txt_OS"));
+		Assert.Matches(@"^\d+ms\nLow$", Field("txt_Connection"));
+	}
 }
