@@ -76,6 +76,9 @@ public class Scene
 		Script<LanguageManager>().english = new[] { "Hello!" };
 		Script<SettingsManager>().colorSelected = new Color(0, 0.5f, 1);
 		Text("txt_Success", "Gespeichert");
+		Text("txt_permissions_basic", "Basis");
+		Text("txt_permissions_school", "Schule");
+		Text("txt_permissions_class", "Klasse");
 		Text("txt_vertretungsplan_keineänderungen", "Keine Änderungen");
 		Text("txt_Credits_Replacements[0]", "SchoolApp {version} ({platform})");
 		objects["bt_calculator"].tag = "AvailableSoon";
@@ -189,6 +192,9 @@ public class Scene
 					break;
 				case "type":
 					Find(words[1]).GetComponent<TMP_InputField>().text = words.Length > 2 ? words[2] : string.Empty;
+					break;
+				case "internet":
+					Application.internetReachability = bool.Parse(words[1]) ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
 					break;
 				case "key":
 					Input.Press(Enum.Parse<KeyCode>(words[1]));

@@ -20,8 +20,7 @@ public class ErrorTests
 	public void WithoutInternetTheConnectionPopUpShows ()
 	{
 		App app = new App(s => { }).Start();
-		Application.internetReachability = NetworkReachability.NotReachable;
-		app.Run("vertretungsplanScreen.SetActive true", "VertretungsplanManager.LoadVertretungsplan false");
+		app.Run("internet false", "vertretungsplanScreen.SetActive true", "VertretungsplanManager.LoadVertretungsplan false");
 
 		Assert.Equal(("Verbindung fehlgeschlagen", "Du musst für diese Aktion mit dem Internet verbunden sein."), (app.Text("txt_infoTitle"), app.Text("txt_infoMessage")));
 		Assert.False(app.Shown("loadingScreen"));
