@@ -7,10 +7,10 @@ using System.Threading;
 
 namespace UnityEngine
 {
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Log, Exception }
 	public enum RuntimePlatform { WindowsPlayer, LinuxPlayer }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum KeyCode { None, Return, Escape, Space }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
+	public enum KeyCode { None, Return, Space }
 
 	public static class Application
 	{

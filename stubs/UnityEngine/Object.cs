@@ -41,12 +41,6 @@ namespace UnityEngine
 
 		public static void Destroy (Object obj)
 		{
-			if (obj is Component c)
-			{
-				c.gameObject.components.Remove(c);
-				c.destroyed = true;
-				return;
-			}
 			GameObject go = (GameObject)obj;
 			go.transform.SetParent(null);
 			go.Remove();

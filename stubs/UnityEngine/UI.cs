@@ -46,19 +46,17 @@ namespace UnityEngine.UI
 
 namespace UnityEngine.EventSystems
 {
-	public interface IEventSystemHandler { }
-
-	public interface IPointerEnterHandler : IEventSystemHandler
+	public interface IPointerEnterHandler
 	{
 		void OnPointerEnter (PointerEventData eventData);
 	}
 
-	public interface IPointerExitHandler : IEventSystemHandler
+	public interface IPointerExitHandler
 	{
 		void OnPointerExit (PointerEventData eventData);
 	}
 
-	public interface IScrollHandler : IEventSystemHandler
+	public interface IScrollHandler
 	{
 		void OnScroll (PointerEventData eventData);
 	}

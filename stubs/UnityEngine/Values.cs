@@ -19,8 +19,6 @@ namespace UnityEngine
 
 		public static Color black => new Color(0, 0, 0);
 		public static Color white => new Color(1, 1, 1);
-
-		public override string ToString () => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 	}
 
 	public struct Vector2
