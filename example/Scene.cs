@@ -124,10 +124,16 @@ public class Scene
 		Component c = go.AddComponent(type);
 		if (c is TMP_Text text) text.color = Color.black;
 		if (c is TMP_Text) Add(go, typeof(Appearance_Text));
-		if (c is Button) Add(go, typeof(Image));
-		if (c is Button) Add(go, typeof(Appearance_Button));
-		if (c is Toggle) Add(go, typeof(Appearance_Toggle));
-		if (c is Toggle) Add(Make(go.name + ".Checkmark", go.transform), typeof(Image)).name = "Checkmark";
+		if (c is Button)
+		{
+			Add(go, typeof(Image));
+			Add(go, typeof(Appearance_Button));
+		}
+		if (c is Toggle)
+		{
+			Add(go, typeof(Appearance_Toggle));
+			Add(Make(go.name + ".Checkmark", go.transform), typeof(Image)).name = "Checkmark";
+		}
 		return c;
 	}
 
@@ -160,8 +166,10 @@ public class Scene
 		string parent = name.EndsWith("_Placeholder") ? name.Remove(name.Length - 12) : screenOf.GetValueOrDefault(script.GetType(), "Canvas");
 		GameObject go = Make(name, objects[parent].transform);
 		if (type == typeof(GameObject)) return go;
-		return Resources.FindObjectsOfTypeAll<Component>().FirstOrDefault(c => c.gameObject == go && type.IsInstanceOfType(c)) ?? Add(go, type);
+		return ComponentOf(go, type) ?? Add(go, type);
 	}
+
+	static Component ComponentOf (GameObject go, Type type) => Resources.FindObjectsOfTypeAll<Component>().FirstOrDefault(c => c.gameObject == go && type.IsInstanceOfType(c));
 
 	void Text (string name, string text) => objects[name].GetComponent<TMP_Text>().text = text;
 
@@ -236,7 +244,7 @@ public class Scene
 		Type type = method.GetParameters()[0].ParameterType;
 		object value = type == typeof(string) ? argument
 			: type == typeof(GameObject) ? Find(argument)
-			: typeof(Component).IsAssignableFrom(type) ? Resources.FindObjectsOfTypeAll<Component>().First(c => c.gameObject == Find(argument) && type.IsInstanceOfType(c))
+			: typeof(Component).IsAssignableFrom(type) ? ComponentOf(Find(argument), type)
 			: type.IsEnum ? Enum.Parse(type, argument)
 			: Convert.ChangeType(argument, type, CultureInfo.InvariantCulture);
 		if (target is SettingsManager && toggleGroups.TryGetValue(parts[1], out string group))
