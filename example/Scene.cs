@@ -161,7 +161,7 @@ public class Scene
 	object Value (string name, Type type, MonoBehaviour script)
 	{
 		if (type == typeof(Sprite)) return new Sprite { name = name };
-		if (scripts.Contains(type)) return holder.GetComponentsInChildren<MonoBehaviour>().First(type.IsInstanceOfType);
+		if (scripts.Contains(type)) return ComponentOf(holder, type);
 		if (!typeof(Object).IsAssignableFrom(type)) return null;
 		string parent = name.EndsWith("_Placeholder") ? name.Remove(name.Length - 12) : screenOf.GetValueOrDefault(script.GetType(), "Canvas");
 		GameObject go = Make(name, objects[parent].transform);
