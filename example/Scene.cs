@@ -235,7 +235,12 @@ public class Scene
 	{
 		string[] parts = call.Split('.', 2);
 		object target = holder.GetComponentsInChildren<MonoBehaviour>().FirstOrDefault(s => s.GetType().Name == parts[0]) ?? (object)Find(parts[0]);
-		MethodInfo method = target.GetType().GetMethods().First(m => m.Name == parts[1] && m.GetParameters().Length == (argument == null ? 0 : 1));
+		MethodInfo method = target.GetType().GetMethods().FirstOrDefault(m => m.Name == parts[1] && m.GetParameters().Length == (argument == null ? 0 : 1))
+			// no argument for a method that takes one string: an input field passes its empty text
+			?? (argument == null ? target.GetType().GetMethod(parts[1], new[] { typeof(string) }) : null)
+			?? throw new MissingMethodException(target.GetType().Name, parts[1]);
+		if (argument == null && method.GetParameters().Length == 1)
+			argument = "";
 		if (argument == null)
 		{
 			method.Invoke(target, null);

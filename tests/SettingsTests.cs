@@ -23,7 +23,7 @@ public class SettingsTests
 		Assert.Equal("Moritz", app.User().username);
 		Assert.True(app.Shown("subScreens[2]") && !app.Shown("subScreens[0]"));
 
-		app.scene.Script<SettingsManager>().SaveUsername("");
+		app.Run("SettingsManager.SaveUsername");
 		Assert.Equal("Benutzername zu kurz", app.Text("txt_username_description"));
 		Assert.Equal("Moritz", Settings.Get().userdata.username);
 
