@@ -122,8 +122,11 @@ public class Scene
 	Component Add (GameObject go, Type type)
 	{
 		Component c = go.AddComponent(type);
-		if (c is TMP_Text text) text.color = Color.black;
-		if (c is TMP_Text) Add(go, typeof(Appearance_Text));
+		if (c is TMP_Text text)
+		{
+			text.color = Color.black;
+			Add(go, typeof(Appearance_Text));
+		}
 		if (c is Button)
 		{
 			Add(go, typeof(Image));
