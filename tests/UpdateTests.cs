@@ -29,6 +29,7 @@ public class UpdateTests
 		App app = new App(s => { });
 		string home = Path.GetDirectoryName(app.install), before = Environment.GetEnvironmentVariable("HOME");
 		Directory.CreateDirectory(Path.Combine(home, "Desktop"));
+		File.WriteAllText(app.install + "/SchoolCalendarData.json", "{}");
 		Environment.SetEnvironmentVariable("HOME", home);
 		try
 		{
@@ -47,14 +48,19 @@ public class UpdateTests
 		Assert.True(File.Exists(Path.Combine(installed, "SchoolApp_Data/Settings/userdata.json")));
 		Assert.False(Directory.Exists(app.DataPath + "/Settings"));
 		Assert.Equal(app.install, File.ReadAllText(Path.Combine(installed, "new.txt")));
-		Assert.Contains("TargetPath=" + app.install + "/SchoolApp.exe", File.ReadAllText(Path.Combine(home, "Desktop/SchoolApp.lnk")));
+		Assert.True(File.Exists(Path.Combine(installed, "SchoolCalendarData.json")) && File.Exists(Path.Combine(home, "Desktop/path.txt")));
+		Assert.Contains("TargetPath=" + installed + "/SchoolApp.exe", File.ReadAllText(Path.Combine(home, "Desktop/SchoolApp.lnk")));
 		Assert.True(app.scene.WaitFor(() => File.Exists(Path.Combine(installed, "started")), 30));
 	}
 
-	[Fact]
-	public void SameVersionOnlyClosesTheUpdateScreen ()
+	[Theory]
+	[InlineData("1.0.0")]
+	[InlineData("0.9.5")]
+	[InlineData("1")]
+	public void SameOrOlderVersionOnlyClosesTheUpdateScreen (string served)
 	{
-		App app = new App().Start();
+		App app = new App();
+		using (App.Serve(version, Encoding.UTF8.GetBytes(served))) app.Start();
 
 		Assert.False(app.Shown("autoUpdateScreen") || app.Shown("errorScreen") || Host.quitRequested);
 		Assert.Single(Directory.GetDirectories(Path.GetDirectoryName(app.install)));
@@ -76,10 +82,11 @@ public class UpdateTests
 	{
 		App app = new App(), old = new App();
 		File.WriteAllText(app.install + "/new.txt", old.install);
+		File.WriteAllText("\\SchoolApp.lnk", old.install);
 		app.Start();
 
 		Assert.False(Directory.Exists(old.install));
-		Assert.False(File.Exists(app.install + "/new.txt"));
+		Assert.False(File.Exists(app.install + "/new.txt") || File.Exists("\\SchoolApp.lnk"));
 		Assert.False(app.Shown("autoUpdateScreen"));
 	}
 }

@@ -167,7 +167,7 @@ public class MainManager : MonoBehaviour
 			DeleteFilesInFolder(path);
 			File.Delete(absolutePath);
 
-			string shortcutDesktop = $"{Environment.SpecialFolder.Startup}\\{Application.productName}.lnk";
+			string shortcutDesktop = $"{Environment.GetFolderPath(Environment.SpecialFolder.Startup)}\\{Application.productName}.lnk";
 
 			if (File.Exists(shortcutDesktop)) File.Delete(shortcutDesktop);
 
@@ -288,8 +288,9 @@ public class MainManager : MonoBehaviour
 				string[] appversion = Application.version.Split('.');
 				string[] dataversion = version.Split('.');
 
-				for (int i = 0; i < appversion.Length; i++)
+				for (int i = 0; i < appversion.Length && i < dataversion.Length; i++)
 				{
+					if (int.Parse(appversion[i]) > int.Parse(dataversion[i])) break;
 					if (int.Parse(appversion[i]) < int.Parse(dataversion[i]))
 					{
 						txt_updateState.text = LanguageManager.SetText("Installiere Updates", "Installing Updates");
@@ -301,7 +302,7 @@ public class MainManager : MonoBehaviour
 						string sourcePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), $"SchoolAppBuild-{version}-zip{randomNumber}.zip");
 						string destinationPath = Path.Combine(Directory.GetParent(Path.GetDirectoryName(Application.dataPath)).FullName, $"SchoolApp-" + version);
 						string copyPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), $"SchoolAppBuild-{version}-folder{randomNumber}");
-						File.WriteAllText(@"C:\Users\user\Desktop\path.txt", copyPath + "\n" + destinationPath);
+						File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "path.txt"), copyPath + "\n" + destinationPath);
 
 						await client.DownloadFileTaskAsync("https://github.com/QuaroLia/SchoolApp/archive/refs/heads/Data.zip", sourcePath);
 						ZipFile.ExtractToDirectory(sourcePath, copyPath);
@@ -315,7 +316,7 @@ public class MainManager : MonoBehaviour
 
 						File.Create(Path.Combine(destinationPath, "new.txt")).Close();
 						File.WriteAllText(Path.Combine(destinationPath, "new.txt"), currentApplicationPath);
-						if (Directory.Exists(Path.Combine(currentApplicationPath, @"SchoolCalendarData.json"))) Directory.Move(Path.Combine(currentApplicationPath, @"SchoolCalendarData.json"), Path.Combine(destinationPath, @"SchoolCalendarData.json"));
+						if (File.Exists(Path.Combine(currentApplicationPath, @"SchoolCalendarData.json"))) File.Move(Path.Combine(currentApplicationPath, @"SchoolCalendarData.json"), Path.Combine(destinationPath, @"SchoolCalendarData.json"));
 						if (Settings.Exist()) Directory.Move(AccountManager.FpSettings(), Path.Combine(destinationPath, @"SchoolApp_Data", "Settings"));
 
 						string shortcutDesktop = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "SchoolApp.lnk");
@@ -325,10 +326,10 @@ public class MainManager : MonoBehaviour
 						var shell = new WshShortcut.WshShell();
 						var desktopShortcut = (WshShortcut.IWshShortcut) shell.CreateShortcut(shortcutDesktop);
 
-						desktopShortcut.TargetPath = Path.Combine(currentApplicationPath, "SchoolApp.exe");
+						desktopShortcut.TargetPath = Path.Combine(destinationPath, "SchoolApp.exe");
 						desktopShortcut.Description = "Quick link to SchoolApp to safe you some clicks";
-						desktopShortcut.IconLocation = Path.Combine(Application.dataPath, "ApplicationLogo.png");
-						desktopShortcut.WorkingDirectory = currentApplicationPath;
+						desktopShortcut.IconLocation = Path.Combine(destinationPath, "SchoolApp_Data", "ApplicationLogo.png");
+						desktopShortcut.WorkingDirectory = destinationPath;
 						desktopShortcut.Save();
 
 						txt_updateState.text = LanguageManager.SetText("Starte neue Version", "Starting new version");
@@ -353,7 +354,7 @@ public class MainManager : MonoBehaviour
 				exceptionMessage = e.Message
 				}
 			);
-			File.WriteAllText(@"C:\Users\user\Desktop\test.txt", e.StackTrace);
+			File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "test.txt"), e.StackTrace);
 		} finally
 		{
 			autoUpdateScreen.SetActive(false);
