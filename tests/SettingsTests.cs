@@ -66,6 +66,9 @@ public class SettingsTests
 		Assert.Equal(1, app.User().permission);
 		Assert.True(app.Object("txt_Success").GetComponent<TMPro.TMP_Text>().enabled);
 		Assert.True(app.Object("bt_vertretungsplan").GetComponent<UnityEngine.UI.Button>().enabled);
+
+		app.Run("SettingsManager.SetPermissionsState 2", "type IF_Password klasse10b", "key Return");
+		Assert.Equal(("", PermissionState.klasse), (app.Text("txt_Error"), Settings.Get().userdata.permissionState));
 	}
 
 	[Fact]
@@ -79,6 +82,8 @@ public class SettingsTests
 		app.Run("SettingsManager.SetPermissionsState 0");
 		Assert.False(app.Shown("IF_Password"));
 		app.Run("SettingsManager.SavePermissionsState");
+		Assert.Equal(PermissionState.basic, Settings.Get().userdata.permissionState);
+		app.Run("SettingsManager.SetPermissionsState 1", "type IF_Password vertretung", "SettingsManager.OpenSubScreen 0", "key Return");
 		Assert.Equal(PermissionState.basic, Settings.Get().userdata.permissionState);
 
 		string Field (string name) => app.Object(name).GetComponent<TMPro.TMP_InputField>().text;

@@ -21,6 +21,7 @@ public class SettingsManager : MonoBehaviour
     public GameObject ConfirmSubScreen;
     public Color colorSelected;
     private AccountManager.PermissionState tempSelectedPermissions;
+    private IEnumerator waitForEnter;
 
     [Header("Advanced")] public TMP_InputField txt_Id, txt_SignedUp, txt_Version, txt_Connection, txt_OS;
 
@@ -38,11 +39,12 @@ public class SettingsManager : MonoBehaviour
 
         if (index == 3)
         {
-            StartCoroutine(WaitForEnter());
+            if (waitForEnter != null) StopCoroutine(waitForEnter);
+            StartCoroutine(waitForEnter = WaitForEnter());
         }
-        else
+        else if (waitForEnter != null)
         {
-            StopCoroutine(WaitForEnter());
+            StopCoroutine(waitForEnter);
         }
     }
     async void Start()
@@ -220,7 +222,8 @@ public class SettingsManager : MonoBehaviour
     }
     public async void SavePermissionsState()
     {
-        StartCoroutine(WaitForEnter());
+        if (waitForEnter != null) StopCoroutine(waitForEnter);
+        StartCoroutine(waitForEnter = WaitForEnter());
         txt_Error.text = LanguageManager.SetText(string.Empty, string.Empty);
         txt_Success.enabled = false;
         if (tempSelectedPermissions > AccountManager.settings.userdata.permissionState)
