@@ -51,4 +51,17 @@ public class VertretungsplanTests
 			Assert.Equal(new[] { "7a", "10b" }, Rows());
 		}
 	}
+
+	[Fact]
+	public void AWeekdayLoadsAndOpensItsOwnPlan ()
+	{
+		App app = new App(s => { }).Register().Start().Run("vertretungsplanScreen.SetActive true");
+		VertretungsplanManager manager = app.scene.Script<VertretungsplanManager>();
+		var load = manager.SetVertretungsPlan(VertretungsplanManager.Wochentage.montag, "10b");
+		app.scene.WaitFor(() => load.IsCompleted);
+
+		Assert.Equal("10b - Montag", app.Text("txt_VetretungsplanSpecification"));
+		Assert.Equal(new[] { "10b" }, Rows());
+		Assert.Contains("/pMo.xml'", Assert.ThrowsAny<Exception>(() => manager.OpenVertretungsplanInWebMethod(VertretungsplanManager.Wochentage.montag)).Message);
+	}
 }

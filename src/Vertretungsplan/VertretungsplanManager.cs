@@ -80,13 +80,13 @@ public class VertretungsplanManager : MonoBehaviour
         Dictionary<string, float> dictWochentageBeginningWith_Tag = new Dictionary<string, float>() { { "Mo", 1 }, { "Di", 2 }, { "Mi", 3 }, { "Do", 4 }, { "Fr", 5 }, { "Sa", 5 }, { "So", 5 } };
         Dictionary<string, string> dictWochentage_DateTime = new Dictionary<string, string>() { { "Mon", "Mo" }, { "Tue", "Di" }, { "Wed", "Mi" }, { "Thu", "Do" }, { "Fri", "Fr" }, { "Sat", "Sa" }, { "Sun", "So" } };
 
-        if (wochentag != Wochentage.morgen) tag = wochentag.ToString().Remove(2);
+        if (wochentag != Wochentage.morgen) tag = char.ToUpper(wochentag.ToString()[0]) + wochentag.ToString().Substring(1, 1);
         else tag = dictWochentage_DateTime[DateTime.Today.AddDays(1).DayOfWeek.ToString().Remove(3)];
 
         if (tag == "Sa" || tag == "So") tag = "Mo";
 
         string urlVertretung = "https://cms.sachsen.schule/fileadmin/_special/gruppen/837/Vertretungsplan/p" + tag + ".xml";
-        string saveFile = Application.dataPath + "Vertretungsplan.xml";
+        string saveFile = Path.Combine(Application.dataPath, "Vertretungsplan.xml");
 
         //Load file and check for connection
         using (var client = new WebClient())
@@ -232,7 +232,7 @@ public class VertretungsplanManager : MonoBehaviour
         Dictionary<string, string> dictWochentage_DateTime = new Dictionary<string, string>() { { "Mon", "Mo" }, { "Tue", "Di" }, { "Wed", "Mi" }, { "Thu", "Do" }, { "Fri", "Fr" }, { "Sat", "Sa" }, { "Sun", "So" } };
 
         if (wochentag != Wochentage.morgen)
-            tag = wochentag.ToString().Remove(2);
+            tag = char.ToUpper(wochentag.ToString()[0]) + wochentag.ToString().Substring(1, 1);
         else
             tag = dictWochentage_DateTime[DateTime.Today.AddDays(1).DayOfWeek.ToString().Remove(3)];
         if (tag == "Sa" || tag == "So") tag = "Mo";
