@@ -31,6 +31,7 @@ public class ErrorTests
 	{
 		App app = new App(s => { }).Start();
 		app.Await(WebManager.GetString("https://unreachable.example/"));
+		Assert.Null(app.User());
 		app.scene.Settle();
 
 		Assert.True(app.Shown("errorScreen"));

@@ -43,7 +43,7 @@ public class WebManager : MonoBehaviour
 
         HttpRequest request = await new HttpRequest(QuaroLia.websiteUrl + "Request/ModifyUser.php?method=getUserByID&id=" + EncodeQueryValue(AccountManager.settings.identity.id)).GetResponseAsync();
 
-        RequestedUserData requestedData = JsonUtility.FromJson<RequestedUserData>(request.requestResponseAsStringArray[1]);
+        RequestedUserData requestedData = request.requestSuccess ? JsonUtility.FromJson<RequestedUserData>(request.requestResponseAsStringArray[1]) : null;
         return (request, requestedData);
     }
 
