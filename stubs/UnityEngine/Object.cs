@@ -230,6 +230,4 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public class SerializeField : Attribute { }
-
-	public class HideInInspector : Attribute { }
 }

@@ -4,7 +4,7 @@ public class PDFManager : MonoBehaviour
 {
     public enum PDFType { Dreiecke, LineareFunktionen};
 
-    [HideInInspector]public static string PDFFolderPath() { return Application.dataPath + "/PDF"; }
+    public static string PDFFolderPath() { return Application.dataPath + "/PDF"; }
 
     public void showPDF(int pdfTypeInt)
     {
