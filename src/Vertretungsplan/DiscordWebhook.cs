@@ -56,7 +56,7 @@ public class DiscordWebhook
             } 
             wr.GetResponse();
             
-            return new ExceptionHandledData(exceptionOccurred: false) { exceptionOccured = false };
+            return new ExceptionHandledData(exceptionOccurred: false);
         }
         catch (Exception e)
         {
@@ -72,7 +72,7 @@ public class DiscordWebhook
                     exceptionStackTrace = e.StackTrace
                });
 
-            return new ExceptionHandledData(exceptionOccurred: false) { exceptionOccured = true };
+            return new ExceptionHandledData(exceptionOccurred: true);
         }
     }
 }
