@@ -224,7 +224,7 @@ public class SettingsManager : MonoBehaviour
     {
         if (waitForEnter != null) StopCoroutine(waitForEnter);
         StartCoroutine(waitForEnter = WaitForEnter());
-        txt_Error.text = LanguageManager.SetText(string.Empty, string.Empty);
+        txt_Error.text = string.Empty;
         txt_Success.enabled = false;
         if (tempSelectedPermissions > AccountManager.settings.userdata.permissionState)
         {
