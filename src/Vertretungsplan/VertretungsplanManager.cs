@@ -77,7 +77,6 @@ public class VertretungsplanManager : MonoBehaviour
 
 
         string tag = null;
-        Dictionary<string, float> dictWochentageBeginningWith_Tag = new Dictionary<string, float>() { { "Mo", 1 }, { "Di", 2 }, { "Mi", 3 }, { "Do", 4 }, { "Fr", 5 }, { "Sa", 5 }, { "So", 5 } };
         Dictionary<string, string> dictWochentage_DateTime = new Dictionary<string, string>() { { "Mon", "Mo" }, { "Tue", "Di" }, { "Wed", "Mi" }, { "Thu", "Do" }, { "Fri", "Fr" }, { "Sat", "Sa" }, { "Sun", "So" } };
 
         if (wochentag != Wochentage.morgen) tag = char.ToUpper(wochentag.ToString()[0]) + wochentag.ToString().Substring(1, 1);
@@ -228,7 +227,6 @@ public class VertretungsplanManager : MonoBehaviour
     public void OpenVertretungsplanInWebMethod(Wochentage wochentag = Wochentage.morgen)
     {
         string tag = null;
-        Dictionary<string, float> dictWochentageBeginningWith_Tag = new Dictionary<string, float>() { { "Mo", 1 }, { "Di", 2 }, { "Mi", 3 }, { "Do", 4 }, { "Fr", 5 }, { "Sa", 5 }, { "So", 5 } };
         Dictionary<string, string> dictWochentage_DateTime = new Dictionary<string, string>() { { "Mon", "Mo" }, { "Tue", "Di" }, { "Wed", "Mi" }, { "Thu", "Do" }, { "Fri", "Fr" }, { "Sat", "Sa" }, { "Sun", "So" } };
 
         if (wochentag != Wochentage.morgen)

@@ -297,7 +297,6 @@ public class MainManager : MonoBehaviour
 
 						int randomNumber = new System.Random().Next(1000, 10000);
 						string currentApplicationPath = Path.GetDirectoryName(Application.dataPath);
-						string supposingApplicationPath = Directory.GetParent(Path.GetDirectoryName(Application.dataPath)).FullName;
 
 						string sourcePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), $"SchoolAppBuild-{version}-zip{randomNumber}.zip");
 						string destinationPath = Path.Combine(Directory.GetParent(Path.GetDirectoryName(Application.dataPath)).FullName, $"SchoolApp-" + version);
