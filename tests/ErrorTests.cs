@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// job 9: errors, the connection pop-up, the loading screen
+// Errors, the connection pop-up, the loading screen
 public class ErrorTests
 {
 	[Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static AccountManager;
 
-// job 6: the settings screen
+// The settings screen
 public class SettingsTests
 {
 	static App Open () => new App(s => { }).Register().Start().Run("settingsScreen.SetActive true", "SettingsManager.SetUpSettingsScreen");

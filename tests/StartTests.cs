@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 using static AccountManager;
 
-// jobs 1 to 3: first start, sign-up, later start
+// First start, sign-up, later start
 public class StartTests
 {
 	[Fact]

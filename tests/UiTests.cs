@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// jobs 8 and 10: credits, tooltips, zoom, animations, PDFs, quitting
+// Credits, tooltips, zoom, animations, PDFs, quitting
 public class UiTests
 {
 	[Fact]

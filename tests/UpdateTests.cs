@@ -5,7 +5,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// jobs 4 and 5: the auto-update, and the start after it
+// The auto-update, and the start after it
 public class UpdateTests
 {
 	const string version = "raw.githubusercontent.com/QuaroLia/SchoolApp/Data/version.txt";

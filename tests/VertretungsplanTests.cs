@@ -4,7 +4,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// job 7: tomorrow's plan
+// Tomorrow's plan
 public class VertretungsplanTests
 {
 	static IDisposable ServeTomorrow (string title, string rows)
