@@ -37,14 +37,10 @@ public class SettingsManager : MonoBehaviour
             subScreens[i].SetActive(false);
         }
 
+        if (waitForEnter != null) StopCoroutine(waitForEnter);
         if (index == 3)
         {
-            if (waitForEnter != null) StopCoroutine(waitForEnter);
             StartCoroutine(waitForEnter = WaitForEnter());
-        }
-        else if (waitForEnter != null)
-        {
-            StopCoroutine(waitForEnter);
         }
     }
     async void Start()
